@@ -95,16 +95,19 @@ public class EmulatorDock : Window
         btn.MouseEnter += (_, _) => border.Background = HoverBg;
         btn.MouseLeave += (_, _) => border.Background = Brushes.Transparent;
         // Fire on button-up, deferred so the handler never tears down the
-        // window mid-handling.
-        btn.PreviewMouseLeftButtonDown += (s, e) => { e.Handled = true; _pressed = btn; };
+        // window mid-handling. The button captures the mouse so that it sees the release wherever
+        // it happens, and the press ends there.
+        btn.PreviewMouseLeftButtonDown += (s, e) => { e.Handled = true; _pressed = btn; btn.CaptureMouse(); };
         // Firing only on release over the same button that saw the press keeps a press that
         // started elsewhere from triggering anything; ApplicationIdle runs the click after input
         // handling has finished.
         btn.PreviewMouseLeftButtonUp += (s, e) =>
         {
             e.Handled = true;
+            btn.ReleaseMouseCapture();
             if (!ReferenceEquals(_pressed, btn)) return;
             _pressed = null;
+            if (btn.InputHitTest(e.GetPosition(btn)) == null) return;
             Dispatcher.BeginInvoke(new Action(() => click(btn, new RoutedEventArgs())),
                                    System.Windows.Threading.DispatcherPriority.ApplicationIdle);
         };
