@@ -185,11 +185,10 @@ public class EmulatorDock : Window
             => Item(glyph, Licensing.IsPro ? text : text + "   · Pro", () => { if (_requirePro(feature)) act(); });
         void Sep(string text)
         {
-            var items = menu.Items;
             // Section headers are disabled menu items so they can't be clicked.
-            items.Add(new MenuItem { Header = new TextBlock { Text = text, FontSize = 10.5, FontWeight = FontWeights.Bold,
-                                                              Foreground = PhoneVM.Freeze(new SolidColorBrush(Color.FromRgb(111, 127, 166))) },
-                                     IsEnabled = false, Tag = "" });
+            menu.Items.Add(new MenuItem { Header = new TextBlock { Text = text, FontSize = 10.5, FontWeight = FontWeights.Bold,
+                                                                   Foreground = PhoneVM.Freeze(new SolidColorBrush(Color.FromRgb(111, 127, 166))) },
+                                          IsEnabled = false, Tag = "" });
         }
 
         Sep("FULL SCREEN");
