@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using DraveNix.Core;
-using Wpf = System.Windows;
 
 namespace DraveNix.UI;
 
@@ -20,7 +19,7 @@ public class EmulatorDock : Window
     private readonly PhoneVM _vm;
     private readonly EmulatorService _emu;
     private readonly Func<PhoneVM, System.Threading.Tasks.Task> _toggleFullScreen;
-    private readonly Action<PhoneVM, EmulatorService.MirrorMode, DraveNix.Core.Native.RECT> _startMirror;
+    private readonly Action<PhoneVM, EmulatorService.MirrorMode, Native.RECT> _startMirror;
     private readonly Action _showApp;
     private readonly Func<string, bool> _requirePro;
     /// <summary>
@@ -44,7 +43,7 @@ public class EmulatorDock : Window
     public string PhoneId => _vm.Info.Id;
 
     public EmulatorDock(PhoneVM vm, EmulatorService emu, Func<PhoneVM, System.Threading.Tasks.Task> toggleFullScreen,
-                        Action<PhoneVM, EmulatorService.MirrorMode, DraveNix.Core.Native.RECT> startMirror,
+                        Action<PhoneVM, EmulatorService.MirrorMode, Native.RECT> startMirror,
                         Action showApp, Func<string, bool> requirePro)
     {
         _vm = vm; _emu = emu; _toggleFullScreen = toggleFullScreen; _startMirror = startMirror;
@@ -87,7 +86,7 @@ public class EmulatorDock : Window
 
     Button MakeButton(string glyph, string tip, RoutedEventHandler click)
     {
-        var glyphText = new TextBlock { Text = glyph, FontFamily = (FontFamily)Wpf.Application.Current.FindResource("Icons"),
+        var glyphText = new TextBlock { Text = glyph, FontFamily = (FontFamily)Application.Current.FindResource("Icons"),
                                         FontSize = 16, Foreground = IconFg, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
         var border = new Border { Background = Brushes.Transparent, Height = 38, Child = glyphText, CornerRadius = new(4), Margin = new(4, 1, 4, 1) };
         var btn = new Button { Content = border, ToolTip = tip, Cursor = Cursors.Hand, FocusVisualStyle = null,
@@ -109,7 +108,7 @@ public class EmulatorDock : Window
             _pressed = null;
             if (btn.InputHitTest(e.GetPosition(btn)) == null) return;
             Dispatcher.BeginInvoke(new Action(() => click(btn, new RoutedEventArgs())),
-                                   System.Windows.Threading.DispatcherPriority.ApplicationIdle);
+                                   DispatcherPriority.ApplicationIdle);
         };
         return btn;
     }
